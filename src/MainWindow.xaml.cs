@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Security;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.Theme.Controls;
-using Unity.Attributes;
+using Unity;
 
 namespace Welletec.Pilot.Converter
 {
