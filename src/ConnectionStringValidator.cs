@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Converter
             return uri.AbsolutePath == "/";
         }
 
-        private static string NormalizeUri(string url)
+        public static string NormalizeUri(string url)
         {
             Uri uri;
             if (Uri.TryCreate(url, UriKind.Absolute, out uri) == false || Uri.CheckHostName(uri.Host) == UriHostNameType.Unknown)

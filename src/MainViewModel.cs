@@ -444,7 +444,7 @@ namespace Welletec.Pilot.Converter
             
 			// The typed address is normalized before use, and the secure password is turned into
 			// plain text for the manager.
-			var url = ConnectionValidator.NormalizeUri(_serverUrl);
+			var url = ConnectionStringValidator.NormalizeUri(_serverUrl);
 			_connectionManager = new ConnectionManager(url, AdminUserName, _passwordHolder.Password.ConvertToUnsecureString());
 			_connectionManager.ConnectionStateChange += OnConnectionStateChange;
 			// Returns before connecting finishes; the outcome arrives through

@@ -20,30 +20,6 @@ namespace Welletec.Pilot.Common
     {
         private static readonly byte[] AesKey = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("Welletec.Pilot.Transport"));
 
-        public static SecureString ConvertToSecureString(this string value)
-        {
-            var secure = new SecureString();
-            foreach (var c in value ?? string.Empty)
-                secure.AppendChar(c);
-            secure.MakeReadOnly();
-            return secure;
-        }
-
-        public static string ConvertToUnsecureString(this SecureString value)
-        {
-            if (value == null)
-                return string.Empty;
-            var pointer = Marshal.SecureStringToGlobalAllocUnicode(value);
-            try
-            {
-                return Marshal.PtrToStringUni(pointer);
-            }
-            finally
-            {
-                Marshal.ZeroFreeGlobalAllocUnicode(pointer);
-            }
-        }
-
         /// <summary>
         /// AES-256 in CBC mode with a fresh IV, which leads the Base64 result.
         /// </summary>
@@ -148,6 +124,33 @@ namespace Welletec.Pilot.Common.Connection
 
 namespace Welletec.Pilot.Common.DataProtection
 {
+    public static class SecureStringExtensions
+    {
+        public static SecureString ConvertToSecureString(this string value)
+        {
+            var secure = new SecureString();
+            foreach (var c in value ?? string.Empty)
+                secure.AppendChar(c);
+            secure.MakeReadOnly();
+            return secure;
+        }
+
+        public static string ConvertToUnsecureString(this SecureString value)
+        {
+            if (value == null)
+                return string.Empty;
+            var pointer = Marshal.SecureStringToGlobalAllocUnicode(value);
+            try
+            {
+                return Marshal.PtrToStringUni(pointer);
+            }
+            finally
+            {
+                Marshal.ZeroFreeGlobalAllocUnicode(pointer);
+            }
+        }
+    }
+
     public interface IPasswordHolder
     {
         SecureString Password { get; set; }
