@@ -464,6 +464,7 @@ namespace Welletec.Pilot.Converter
 					ConnectionStatus = "Подключение...";
 					_isConnected = false;
 					break;
+				case ConnectionState.Disconnected:
 				case ConnectionState.Error:
                     ConnectionStatus = e.Error.Message;
 					_isConnected = false;
