@@ -51,14 +51,14 @@ namespace Welletec.Pilot.Converter
 
         /// <summary>
         /// Setting this also passes the flag to the data-set exporter and disposes the file report
-        /// logger. ExportAllObjects stops its second pass when the flag is set, and FinishImport
+        /// logger, once the export has made one. ExportAllObjects stops its second pass when the flag is set, and FinishImport
         /// receives it.
         /// </summary>
         public bool Cancelled
         {
             get { return _cancelled; }
 
-            set { _cancelled = value; _dataSetExporter.Cancelled = value; _fileReportLogger.Dispose(); }
+            set { _cancelled = value; _dataSetExporter.Cancelled = value; _fileReportLogger?.Dispose(); }
         }
 
         private DocumentHistoryExporter _documentHistoryExporter;

@@ -7,6 +7,8 @@ using Welletec.AppPlugin;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.Transport;
 using Xunit;
 
 namespace Welletec.Pilot.Converter.Tests
@@ -69,6 +71,67 @@ namespace Welletec.Pilot.Converter.Tests
 
             Assert.Equal("Неверный пароль", viewModel.ConnectionStatus);
             Assert.False(viewModel.IsSettingsEnabled);
+        }
+
+        [Fact]
+        public void ConverterExceptionIsListedAndTheExportGoesOn()
+        {
+            var viewModel = NewViewModel();
+            var exporter = SetExporter(viewModel);
+
+            viewModel.HandleError(new ConverterException("Не найдено вложение", new InvalidOperationException("Вложение 7 удалено")));
+            viewModel.HandleError(new ConverterException("Нет SID"));
+
+            Assert.False(exporter.Cancelled);
+            Assert.Empty(_dialogs.Shown);
+            Assert.Equal(new[] { "Вложение 7 удалено", "Нет SID", "" }, ErrorsText(viewModel).Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+        }
+
+        [Fact]
+        public void OtherExceptionCancelsTheExportBeforeItsFilesExist()
+        {
+            var viewModel = NewViewModel();
+            var exporter = SetExporter(viewModel);
+            viewModel.InConvertProcess = true;
+
+            var error = new InvalidOperationException("Импорт не начат");
+            viewModel.HandleError(error);
+
+            Assert.True(exporter.Cancelled);
+            Assert.False(viewModel.InConvertProcess);
+            Assert.Same(error, Assert.Single(_dialogs.Shown));
+        }
+
+        [Theory]
+        [InlineData(1000, 250, 25)]
+        [InlineData(3, 1, 33)]
+        [InlineData(0, 0, 100)]
+        public void ProgressIsAPercentage(int all, int done, int percent)
+        {
+            var viewModel = NewViewModel();
+            viewModel.ProgressUpdated(all, done, "Экспорт объектов");
+
+            Assert.Equal(percent, viewModel.ProgressValue);
+            Assert.Equal("Экспорт объектов", viewModel.ImportInfo);
+        }
+
+        private static string ErrorsText(MainViewModel viewModel)
+        {
+            var field = typeof(MainViewModel).GetField("_errorsStringBuilder", BindingFlags.NonPublic | BindingFlags.Instance);
+            return field.GetValue(viewModel).ToString();
+        }
+
+        private Exporter SetExporter(MainViewModel viewModel)
+        {
+            var url = "http://localhost/" + Guid.NewGuid().ToString("N");
+            var server = new ImportServer(url, System.IO.Path.GetTempPath(), "admin", "admin");
+            server.Start();
+            var client = new HttpPilotClient(url, null);
+            client.Connect(true);
+            var exporter = new Exporter(new AppProviderWrapper(new VaultAppProvider(new Vault(), 0)), client.GetImportApi(), new ExportSettings(),
+                viewModel, log4net.LogManager.GetLogger("InfoLogger"), viewModel);
+            typeof(MainViewModel).GetField("_exporter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewModel, exporter);
+            return exporter;
         }
     }
 }
