@@ -259,7 +259,7 @@ namespace Welletec.Pilot.Converter
             }
             var message = $"Не удалось найти вложение (Id = \"{versionId}\") к заданию (bpId = {processId}, bpTitle={taskTitle}). " +
                           $"Возможно оно было удалено. Инициатор задания {initiatorName}";
-            _exceptionListener.HandleError(new ConverterException(message, new Exception("InnerException")));
+            _exceptionListener.HandleError(new ConverterException(message));
         }
 
         /// <summary>
