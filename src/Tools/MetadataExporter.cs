@@ -1,7 +1,9 @@
 /*
  * Exports the vault's object types to the new database.
  */
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Welletec.AppPlugin;
 using Welletec.Pilot.Converter.Cache;
 using Welletec.Pilot.DataClasses;
@@ -14,7 +16,10 @@ namespace Welletec.Pilot.Converter.Tools
         public MetadataExporter(ImportSession import, IAppProvider appProvider, PluginDataSetExporter dataSetExporter, IImportApi importApi,
             ImportCache cache, IProgressUpdateListener updateListener, bool isConvertStates, ReferenceBook referenceBook)
         {
+            _import = import;
         }
+
+        private readonly ImportSession _import;
 
         public MType RootType { get; private set; }
         public DObject RootObj { get; private set; }
@@ -24,8 +29,14 @@ namespace Welletec.Pilot.Converter.Tools
         public string StateAttributeName { get; private set; }
         public AttributeNames AttrsDictionary { get; } = new AttributeNames();
 
+        /// <summary>
+        /// The tasks root is a task folder of the server's own type; TasksExporter upserts it.
+        /// </summary>
         public void ExportObjectTypes()
         {
+            var taskFolderType = _import.Metadata.Types.FirstOrDefault(t => t.Name == "Task_Folder") ?? new MType();
+            TasksRootObj = new DObject { Id = Guid.NewGuid(), TypeId = taskFolderType.Id, Created = DateTime.UtcNow };
+            TasksRootObj.Attributes["Name"] = "Задания";
         }
     }
 
