@@ -7,8 +7,6 @@ using Welletec.AppPlugin;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.Controls;
-using Welletec.Pilot.Server.Api;
-using Welletec.Pilot.Transport;
 using Xunit;
 
 namespace Welletec.Pilot.Converter.Tests
@@ -123,12 +121,7 @@ namespace Welletec.Pilot.Converter.Tests
 
         private Exporter SetExporter(MainViewModel viewModel)
         {
-            var url = "http://localhost/" + Guid.NewGuid().ToString("N");
-            var server = new ImportServer(url, System.IO.Path.GetTempPath(), "admin", "admin");
-            server.Start();
-            var client = new HttpPilotClient(url, null);
-            client.Connect(true);
-            var exporter = new Exporter(new AppProviderWrapper(new VaultAppProvider(new Vault(), 0)), client.GetImportApi(), new ExportSettings(),
+            var exporter = new Exporter(new AppProviderWrapper(new VaultAppProvider(new Vault(), 0)), TestServer.Connect(out _), new ExportSettings(),
                 viewModel, log4net.LogManager.GetLogger("InfoLogger"), viewModel);
             typeof(MainViewModel).GetField("_exporter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewModel, exporter);
             return exporter;

@@ -6,8 +6,6 @@ using Welletec.AppPlugin;
 using Welletec.Pilot.Converter.Cache;
 using Welletec.Pilot.Converter.Tasks;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Server.Api;
-using Welletec.Pilot.Transport;
 using Xunit;
 
 namespace Welletec.Pilot.Converter.Tests
@@ -16,14 +14,7 @@ namespace Welletec.Pilot.Converter.Tests
     {
         private static IEnumerable<MType> ServerTypes()
         {
-            var url = "http://localhost/" + Guid.NewGuid().ToString("N");
-            var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            new ImportServer(url, root, "admin", "admin").Start();
-            var client = new HttpPilotClient(url, null);
-            client.Connect(true);
-            var api = client.GetImportApi();
-            api.RootAuthorize("admin", Common.StringExtensions.EncryptAes("admin"), false);
-            return api.StartImport("Tasks", root, root).Metadata.Types;
+            return TestServer.Connect(out var root).StartImport("Tasks", root, root).Metadata.Types;
         }
 
         private static string Attribute(DObject obj, string name) => obj.Attributes[name].ToString();
