@@ -102,7 +102,13 @@ namespace Welletec.AppPlugin
 
         public IPluginDataSet GetProjectList2(int mode, int parentId) => ObjectRows(_vault.Projects);
 
-        public IPluginDataSet GetLObjs(int mode, int versionId, bool withParents) => ObjectRows(Version(versionId).Links);
+        /// <summary>withParents: the objects that link to the version instead of those it links to.</summary>
+        public IPluginDataSet GetLObjs(int mode, int versionId, bool withParents)
+        {
+            return ObjectRows(withParents
+                ? _vault.Objects.Where(o => o.Links.Contains(versionId) || o.Attachments.Contains(versionId)).Select(o => o.VersionId)
+                : Version(versionId).Links);
+        }
 
         public IPluginDataSet GetLinkedObjects2(int mode, int versionId, string linkName, bool withFiles, bool recursive, bool withParents)
         {
