@@ -22,6 +22,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Converter.Files;
 using Welletec.Pilot.Converter.Tools;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
@@ -548,6 +549,7 @@ namespace Welletec.Pilot.Converter
                 // Passes this view model as both the progress listener and the exception listener.
                 _exporter = new Exporter(_appProvider, _pilotServerApi, exportSettings, this, _logger, this);
                 _exporter.StartExport(_newDatabaseName, _databaseLocation, _fileArchiveLocation);
+                ReportExists = File.Exists(FileReportLogger.ReportPath);
 				// Adds the exported name at the front once StartExport returns, so a repeat with
 				// the same name is rejected by the check above.
 				_bases.Insert(0, _newDatabaseName);

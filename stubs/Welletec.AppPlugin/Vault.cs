@@ -121,7 +121,7 @@ namespace Welletec.AppPlugin
 
         /// <summary>
         /// infoKind 13: the creator and creation date; 2: the attribute values; 15: the versions of
-        /// the objects of typeName; 5: the access list; 7: the file history, a row per file.
+        /// the objects of typeName; 5: the access list; 7: the file history, a row per file (a temporary copy).
         /// </summary>
         public IPluginDataSet GetInfoAboutVersion(int mode, string typeName, string attrName, string value, int versionId, int infoKind)
         {
@@ -142,7 +142,7 @@ namespace Welletec.AppPlugin
                     var files = Version(versionId).History.SelectMany(h => h.Files.Select(f => new { h, f }));
                     return PluginDataSet.Of(files, ("_VERSION_NUM", x => x.h.Number), ("_DATEOFCREATE", x => x.h.Created),
                         ("_NAME", x => x.h.Creator), ("_REASON", x => x.h.Reason), ("_FILENAME", x => x.f.Name),
-                        ("_FULLPATH", x => x.f.Path), ("_IS_ANNOTATION", x => x.f.IsAnnotation ? 1 : 0));
+                        ("_FULLPATH", x => TempCopy(x.f.Path)), ("_IS_ANNOTATION", x => x.f.IsAnnotation ? 1 : 0));
                 default:
                     throw new ArgumentException($"Unknown version info kind {infoKind}");
             }
@@ -210,6 +210,20 @@ namespace Welletec.AppPlugin
                 return new PluginDataSet(new string[0], new IDictionary<string, object>[0]);
             return PluginDataSet.Of(messages, ("_MSG_SUBJECT", m => m.Subject), ("_AUTHOR_USER", m => m.Author),
                 ("_MSG_BODY", m => m.Body), ("_DATE_SEND", m => m.Sent));
+        }
+
+        /// <summary>
+        /// The host hands out a copy of a stored file in a temporary folder of its own; a missing
+        /// file keeps its path.
+        /// </summary>
+        private static string TempCopy(string path)
+        {
+            if (!System.IO.File.Exists(path))
+                return path;
+            var copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "VaultTemp", Guid.NewGuid().ToString("N"), System.IO.Path.GetFileName(path));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+            System.IO.File.Copy(path, copy);
+            return copy;
         }
 
         private VaultObject Version(int versionId)
