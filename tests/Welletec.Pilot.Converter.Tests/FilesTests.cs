@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Welletec.Pilot.Converter.Tests
 {
+    [Collection("LogFolder")]
     public class FilesTests
     {
         [Fact]

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Welletec.Pilot.Converter.Tests
 {
+    [Collection("LogFolder")]
     public class LoggerSetupTests
     {
         [Fact]
