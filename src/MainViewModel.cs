@@ -673,16 +673,19 @@ namespace Welletec.Pilot.Converter
                     _errorLogger.Error(ex);
                     _errorLogger.Debug(ex.Message + " InnerException:");
 					_errorLogger.Error(ex.InnerException);
+					ConvertationErrors = _errorsStringBuilder.ToString();
 					return true;
 				}
 				_errorsStringBuilder.AppendLine(ex.Message);
                 _errorLogger.Error(ex);
+                ConvertationErrors = _errorsStringBuilder.ToString();
                 return true;	
             }
             // Any other exception records its message and stack trace, cancels the exporter,
             // leaves convert mode and shows a dialog; every path returns true.
             _errorsStringBuilder.AppendLine(ex.Message);
 			_errorsStringBuilder.AppendLine(ex.StackTrace);
+			ConvertationErrors = _errorsStringBuilder.ToString();
 			_errorLogger.Error(ex);
             if (_exporter != null)
             {

@@ -82,7 +82,7 @@ namespace Welletec.Pilot.Converter.Tests
 
             Assert.False(exporter.Cancelled);
             Assert.Empty(_dialogs.Shown);
-            Assert.Equal(new[] { "Вложение 7 удалено", "Нет SID", "" }, ErrorsText(viewModel).Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+            Assert.Equal(new[] { "Вложение 7 удалено", "Нет SID", "" }, viewModel.ConvertationErrors.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
         }
 
         [Fact]
@@ -98,6 +98,7 @@ namespace Welletec.Pilot.Converter.Tests
             Assert.True(exporter.Cancelled);
             Assert.False(viewModel.InConvertProcess);
             Assert.Same(error, Assert.Single(_dialogs.Shown));
+            Assert.StartsWith("Импорт не начат" + Environment.NewLine, viewModel.ConvertationErrors);
         }
 
         [Theory]
@@ -111,12 +112,6 @@ namespace Welletec.Pilot.Converter.Tests
 
             Assert.Equal(percent, viewModel.ProgressValue);
             Assert.Equal("Экспорт объектов", viewModel.ImportInfo);
-        }
-
-        private static string ErrorsText(MainViewModel viewModel)
-        {
-            var field = typeof(MainViewModel).GetField("_errorsStringBuilder", BindingFlags.NonPublic | BindingFlags.Instance);
-            return field.GetValue(viewModel).ToString();
         }
 
         private Exporter SetExporter(MainViewModel viewModel)
