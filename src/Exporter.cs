@@ -252,6 +252,11 @@ namespace Welletec.Pilot.Converter
             };
             _accessLevelExporter.ExportAccessLevels(personId, obj, parent, creatorId, _exportSettings.IsExportAccessLevels);
 
+            // Context lists the parent first, then the parent's own context, so the nearest
+            // ancestor comes first. For example, a folder F under root R gets [R, ...R.Context].
+            obj.Context.Add(parent.Id);
+            obj.Context.AddRange(parent.Context);
+
             // Project folders and files take their title from _PRODUCT after the last '}'. For
             // example, "{12}Plan.dwg" gives "Plan.dwg". Other types copy attributes and document
             // history instead.
@@ -300,17 +305,12 @@ namespace Welletec.Pilot.Converter
 
             _updateListener.ProgressUpdated(_filesExporter.FilesCount, ++_currentFileIndex, "Экспорт объектов");
 
-            // Context lists the parent first, then the parent's own context, so the nearest
-            // ancestor comes first. For example, a folder F under root R gets [R, ...R.Context].
             parent.Children.Add(new DChild
             {
                 ObjectId = obj.Id,
                 TypeId = obj.TypeId
             });
             obj.ParentId = parent.Id;
-
-            obj.Context.Add(parent.Id);
-            obj.Context.AddRange(parent.Context);
 
             // The object is stored before its children are walked, so a link back to this version
             // during the walk is treated as a shortcut.
