@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using Welletec.AppPlugin;
 using Welletec.Pilot.DataClasses;
@@ -486,7 +487,7 @@ namespace Welletec.Pilot.Converter
                     builder.AppendLine(string.Format("<Attr Kind=\"{0}\" IsEditable=\"{1}\">", item.Kind, item.IsEditable));
                     foreach (var attr in item.Values)
                     {
-                        builder.AppendLine(string.Format("<Item>{0}</Item>", attr.Trim()));
+                        builder.AppendLine(string.Format("<Item>{0}</Item>", SecurityElement.Escape(attr.Trim())));
                     }
                     builder.AppendLine("</Attr>");
 

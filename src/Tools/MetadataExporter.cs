@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using Welletec.AppPlugin;
 using Welletec.Pilot.Converter.Cache;
 using Welletec.Pilot.DataClasses;
@@ -122,7 +123,7 @@ namespace Welletec.Pilot.Converter.Tools
                 type.Attributes.Add(new MAttribute { Name = TitleAttributeName, Title = "Наименование", Type = MAttrType.String });
             if (_isConvertStates)
                 type.Attributes.Add(new MAttribute { Name = StateAttributeName, Title = "Состояние", Type = MAttrType.String,
-                    Configuration = "<Attr Kind=\"List\" IsEditable=\"False\">" + string.Concat(_stateNames.Select(s => "<Item>" + s + "</Item>")) + "</Attr>" });
+                    Configuration = "<Attr Kind=\"List\" IsEditable=\"False\">" + string.Concat(_stateNames.Select(s => "<Item>" + SecurityElement.Escape(s) + "</Item>")) + "</Attr>" });
             _cache.AddType(oldId, oldName, keyAttribute, type);
         }
 

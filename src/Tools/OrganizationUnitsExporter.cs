@@ -201,9 +201,10 @@ namespace Welletec.Pilot.Converter.Tools
         {
             try
             {
-                var principal = UserPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain), username);
-                if (principal != null)
-                    return principal.Sid.Value;
+                using (var context = new PrincipalContext(ContextType.Domain))
+                using (var principal = UserPrincipal.FindByIdentity(context, username))
+                    if (principal != null)
+                        return principal.Sid.Value;
 
                 string error = string.Format("Неудалось получить SID для пользователя {0}", username);
                 _exceptionListener.HandleError(new ConverterException(error));
@@ -313,7 +314,7 @@ namespace Welletec.Pilot.Converter.Tools
                         };
                         person.Positions.RemoveAll(m => m == position.Id);
                         person.Positions.Add(newUnit.Id);
-                        FindParent(position).Children.Add(newUnit.Id);
+                        FindParent(position)?.Children.Add(newUnit.Id);
                         newPositions.Add(newUnit);
                         _orgUnitsCount++;
                     }

@@ -1,4 +1,7 @@
+using System.Reflection;
+using Welletec.AppPlugin;
 using Welletec.Pilot.Converter.Cache;
+using Welletec.Pilot.Converter.Tools;
 using Welletec.Pilot.DataClasses;
 using Xunit;
 
@@ -48,6 +51,25 @@ namespace Welletec.Pilot.Converter.Tests
             Assert.Null(cache.GetOrganizationUnit(999));
             Assert.Equal(102, cache.GetOrganizationUnitOldId(position));
             Assert.Equal(102, cache.GetLastOrganizationUnitOldId());
+        }
+
+        [Fact]
+        public void APositionOfTwoPeopleIsSplitEvenWithoutACachedParent()
+        {
+            var cache = new OrganozationUnitsCache();
+            var position = new DOrganisationUnit { Id = 5, Kind = OrgUnitKind.Position, Title = "Инженер" };
+            cache.AddOrganizationUnit(102, position);
+            cache.AddPerson(1, "ivanov", new DPerson { Id = 1, Positions = { 5 } });
+            cache.AddPerson(2, "petrov", new DPerson { Id = 2, Positions = { 5 } });
+            var exporter = new OrganizationUnitsExporter(new AppProviderWrapper(new VaultAppProvider(new Vault(), 0)), TestServer.Connect(out _),
+                new PluginDataSetExporter(new RecordingListener()), cache, null, null);
+
+            typeof(OrganizationUnitsExporter).GetMethod("CreateNewPositions", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(exporter, null);
+
+            var copy = cache.GetOrganizationUnit(103);
+            Assert.Equal(new[] { 1, 2 }, new[] { position.Person, copy.Person });
+            Assert.Equal("Инженер", copy.Title);
+            Assert.Equal(new[] { copy.Id }, cache.GetPerson("petrov").Positions);
         }
     }
 }
