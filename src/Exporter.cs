@@ -213,23 +213,23 @@ namespace Welletec.Pilot.Converter
             var parent = param[0] as DObject;
             var parentType = param[1] as MType;
 
-            var versionId = src.AsInteger("_ID_TYPE");
-            if (_cache.IsSharpType(versionId))
+            var typeId = src.AsInteger("_ID_TYPE");
+            if (_cache.IsSharpType(typeId))
                 return;
-            var containsType = _cache.GetNewTypeById(versionId);
+            var newType = _cache.GetNewTypeById(typeId);
 
             // A version already in ImportedVersion is not created again. It is recorded as a
             // shortcut instead, which also stops the walk from looping when links form a cycle.
-            int personId = src.AsInteger("_ID_VERSION");
-            if (_storage.ImportedVersion.Contains(personId))
+            int versionId = src.AsInteger("_ID_VERSION");
+            if (_storage.ImportedVersion.Contains(versionId))
             {
-                _shortcutVersions.Add(personId);
+                _shortcutVersions.Add(versionId);
                 return;
             }
 
             // Rows whose new type is not an allowed child of the parent type are dropped, together
             // with their whole subtree.
-            if (!(parentType.Children.Contains(containsType.Id)))
+            if (!(parentType.Children.Contains(newType.Id)))
                 return;
 
             // The creator is the first admin, or the first person if no admin exists. If the
@@ -239,7 +239,7 @@ namespace Welletec.Pilot.Converter
                 creatorId = _organizationUnitsCache.GetFirstPersonId();
 
             var personInfo = _appProvider.AppMain.GetInfoAboutVersion(0, String.Empty, String.Empty, String.Empty,
-                personId, 13);
+                versionId, 13);
             if (!string.IsNullOrEmpty(personInfo.AsString("_NAME")))
                 creatorId = _organizationUnitsCache.GetPersonNewId(personInfo.AsString("_NAME"));
 
@@ -249,9 +249,9 @@ namespace Welletec.Pilot.Converter
                 LastChange = 0,
                 CreatorId = creatorId,
                 Created = personInfo.AsDateTime("_DATEOFCREATE").ToUniversalTime(),
-                TypeId = containsType.Id
+                TypeId = newType.Id
             };
-            _accessLevelExporter.ExportAccessLevels(personId, obj, parent, creatorId, _exportSettings.IsExportAccessLevels);
+            _accessLevelExporter.ExportAccessLevels(versionId, obj, parent, creatorId, _exportSettings.IsExportAccessLevels);
 
             // Context lists the parent first, then the parent's own context, so the nearest
             // ancestor comes first. For example, a folder F under root R gets [R, ...R.Context].
@@ -261,11 +261,11 @@ namespace Welletec.Pilot.Converter
             // Project folders and files take their title from _PRODUCT after the last '}'. For
             // example, "{12}Plan.dwg" gives "Plan.dwg". Other types copy attributes and document
             // history instead.
-            if (ExporterHelper.IsProjectItemType(containsType))
+            if (ExporterHelper.IsProjectItemType(newType))
             {
                 var name = ExporterHelper.GetProjectItemName(src.AsString("_PRODUCT"));
-                obj.Attributes.Add("Title 4C281306-E329-423A-AF45-7B39EC30273F", name);
-                _fileHistoryExporter.ExportHistory(personId, obj, _exportSettings.IsExportFileVersions);
+                obj.Attributes.Add(MetadataExporter.TitleAttributeName, name);
+                _fileHistoryExporter.ExportHistory(versionId, obj, _exportSettings.IsExportFileVersions);
             }
             else
             {
@@ -273,7 +273,7 @@ namespace Welletec.Pilot.Converter
                 // its new name.
                 if (!ExporterHelper.IsGuid(src.AsString("_PRODUCT")))
                 {
-                    var keyAttribute = _cache.GetKeyAttrByTypeName(containsType.Title);
+                    var keyAttribute = _cache.GetKeyAttrByTypeName(newType.Title);
                     if (!string.IsNullOrEmpty(keyAttribute))
                     {
                         var newKeyAttribute = _metadataExporter.AttrsDictionary.GetValue(keyAttribute) as string;
@@ -282,12 +282,12 @@ namespace Welletec.Pilot.Converter
                 }
                 //записываем пары 'Название атрибута-значение' для каждого типа
                 var dataTable = _appProvider.AppMain.GetInfoAboutVersion(0, string.Empty, string.Empty, string.Empty,
-                    personId, 2);
+                    versionId, 2);
 
-                // personId goes in as param[1] so that ExportAttrValue can record source-file
+                // versionId goes in as param[1] so that ExportAttrValue can record source-file
                 // relations for this version.
-                _dataSetExporter.ExportDs(dataTable, ExportAttrValue, string.Empty, obj, personId);
-                _documentHistoryExporter.ExportHistory(personId, obj, _exportSettings.IsExportObjectVersions);
+                _dataSetExporter.ExportDs(dataTable, ExportAttrValue, string.Empty, obj, versionId);
+                _documentHistoryExporter.ExportHistory(versionId, obj, _exportSettings.IsExportObjectVersions);
             }
 
             if (_exportSettings.IsConvertStates)
@@ -315,25 +315,25 @@ namespace Welletec.Pilot.Converter
 
             // The object is stored before its children are walked, so a link back to this version
             // during the walk is treated as a shortcut.
-            _storage.StoreObject(personId, obj);
+            _storage.StoreObject(versionId, obj);
 
-            if (!_appCache.IsDocument(versionId))
+            if (!_appCache.IsDocument(typeId))
             {
-                var relatedObjectsDataTable = _appProvider.AppMain.GetLObjs(0, personId, false);
+                var relatedObjectsDataTable = _appProvider.AppMain.GetLObjs(0, versionId, false);
                 // For non-documents, all linked objects become children.
-                _dataSetExporter.ExportDs(relatedObjectsDataTable, ExportObjects, string.Empty, obj, containsType);
+                _dataSetExporter.ExportDs(relatedObjectsDataTable, ExportObjects, string.Empty, obj, newType);
             }
             //документы имеют основной файл и приложения
-            else if (containsType.IsMountable) //поэтому крепверсии и присоединенные файлы представляем как приложения
+            else if (newType.IsMountable) //поэтому крепверсии и присоединенные файлы представляем как приложения
             {
                 // For mountable documents, only the links in this category are followed, and they
                 // are represented as attachments. Other documents get no children.
-                var relatedObjects2Table = _appProvider.AppMain.GetLinkedObjects2(0, personId,
+                var relatedObjects2Table = _appProvider.AppMain.GetLinkedObjects2(0, versionId,
                     "Приложения", false, false, false);
-                _dataSetExporter.ExportDs(relatedObjects2Table, ExportObjects, string.Empty, obj, containsType);
+                _dataSetExporter.ExportDs(relatedObjects2Table, ExportObjects, string.Empty, obj, newType);
             }
             // The object is stored again because the child walk has added entries to obj.Children.
-            _storage.StoreObject(personId, obj);
+            _storage.StoreObject(versionId, obj);
         }
 
         /// <summary>
@@ -370,11 +370,11 @@ namespace Welletec.Pilot.Converter
             // written.
             if (src.AsString("_NAME") == "#Исходный файл")
             {
-                var versionId = GetIntValue(src.AsString("_VALUE"));
-                var personId = (int)param[1];
+                var sourceVersionId = GetIntValue(src.AsString("_VALUE"));
+                var versionId = (int)param[1];
                 var id = Guid.NewGuid();
-                AddSourceFileRelation(versionId, personId, id);
-                AddSourceFileRelation(personId, versionId, id);
+                AddSourceFileRelation(sourceVersionId, versionId, id);
+                AddSourceFileRelation(versionId, sourceVersionId, id);
                 return;
             }
             
@@ -525,10 +525,10 @@ namespace Welletec.Pilot.Converter
 
             // The display format uses the key attribute of the leaf subtypes. If there are several
             // leaf subtypes, the last one wins. If there are none, the name stays empty.
-            var newTypeId = _cache.GetNewTypeByName(item.ObjectTypeName).Children;
+            var subTypeIds = _cache.GetNewTypeByName(item.ObjectTypeName).Children;
 
             // чтобы не дергать сервер проще пройтись по списку собственных типов
-            foreach (var id in newTypeId)
+            foreach (var id in subTypeIds)
             {
                 var subType = _cache.NewTypes.FirstOrDefault(t => t.Id == id);
                 if (subType != null && subType.Children.Count == 0)
