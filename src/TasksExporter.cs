@@ -147,8 +147,8 @@ namespace Welletec.Pilot.Converter
             if (position != 0)
                 executorPosition = position;
 
-            var dateAssignmentAsString = src.AsDateTime("_DATE_CREATE_BP");
-            var dateCompleteAsString = src.AsDateTime("_DATE_CRITICAL");
+            var dateOfAssignment = src.AsDateTime("_DATE_CREATE_BP");
+            var deadline = src.AsDateTime("_DATE_CRITICAL");
             var taskState = src.AsInteger("_STATE");
             var taskWfState = src.AsInteger("_WF_STATE");
             // Every kind except familiarization gets a validation phase; only the agree kind is
@@ -158,11 +158,11 @@ namespace Welletec.Pilot.Converter
 
             var state = GetState(taskWfState, taskState);
             DObject reportObject;
-            var monthFolder = GetMonthObject(taskCreator, tasksRoot, user, dateAssignmentAsString);
+            var monthFolder = GetMonthObject(taskCreator, tasksRoot, user, dateOfAssignment);
             var taskObjectBuilder = taskCreator.NewTask(monthFolder, user, GetTaskTitle(processName), taskName, out reportObject)
                 .SetExecutor(executorPosition)
-                .SetDateOfAssignment(dateAssignmentAsString)
-                .SetDeadline(dateCompleteAsString)
+                .SetDateOfAssignment(dateOfAssignment)
+                .SetDeadline(deadline)
                 .SetState(state)
                 .SetValidationPhase(validationPhase)
                 .SetIsAgreement(isAgreement);
@@ -184,7 +184,7 @@ namespace Welletec.Pilot.Converter
 
             // The route id keys both the attachment and correspondence lookups, and it reaches
             // GenerateError through the attachment callback's param.
-            var guid = src.AsInteger("_ID_ROUTE");
+            var routeId = src.AsInteger("_ID_ROUTE");
 
             // вложения задания
 
@@ -193,13 +193,13 @@ namespace Welletec.Pilot.Converter
             // isn't requested.
             if (pdmId != 0)
             {
-                var attachesSet = _appWorkFlow.GetAttachDocumentListIntoProcess(guid);
-                _dataSetExporter.ExportDs(attachesSet, ExportTaskAttachments, string.Empty, taskObjectBuilder, processName, guid, user);
+                var attachesSet = _appWorkFlow.GetAttachDocumentListIntoProcess(routeId);
+                _dataSetExporter.ExportDs(attachesSet, ExportTaskAttachments, string.Empty, taskObjectBuilder, processName, routeId, user);
             }
 
             // переписка в задании
 
-            var chatDataSet = _appWorkFlow.GetCorrespondenceList(guid);
+            var chatDataSet = _appWorkFlow.GetCorrespondenceList(routeId);
             // A data set with no columns is treated as having no correspondence.
             if (chatDataSet.FieldCount != 0)
             {
