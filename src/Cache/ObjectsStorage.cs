@@ -21,13 +21,13 @@ namespace Welletec.Pilot.Converter.Cache
         int _tempVersionId = -1;
 		readonly HashSet<int> _importedVersions;
 	    private readonly IExceptionListener _exceptionListener;
-	    private readonly string _fileName;
+	    private readonly string _folder;
 
 	    public ObjectsStorage(HashSet<int> importedVersions, IExceptionListener exceptionListener)
 		{
 			_importedVersions = importedVersions;
 	        _exceptionListener = exceptionListener;
-	        _fileName =  Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welletec\" + Guid.NewGuid());
+	        _folder =  Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welletec\" + Guid.NewGuid());
 		}
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Converter.Cache
 
 		            // Keys use format D4, so 5 becomes 0005 and -2 becomes -0002. Ids with more
 		            // digits are written in full.
-		            DB.Insert(versionId.ToString("D4"), ms.ToArray(), _fileName);
+		            DB.Insert(versionId.ToString("D4"), ms.ToArray(), _folder);
 		            _importedVersions.Add(versionId);
 		        }
 		    }
@@ -74,7 +74,7 @@ namespace Welletec.Pilot.Converter.Cache
 		{
             try
             {
-                using (var ms = new MemoryStream(DB.Get<byte[]>(versionId.ToString("D4"), _fileName)))
+                using (var ms = new MemoryStream(DB.Get<byte[]>(versionId.ToString("D4"), _folder)))
                 {
                     return Serializer.Deserialize<DObject>(ms);
                 }
@@ -92,8 +92,8 @@ namespace Welletec.Pilot.Converter.Cache
 
         public void Dispose()
         {
-            if(Directory.Exists(_fileName))
-                Directory.Delete(_fileName, true);
+            if(Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
         }
 	}
 }

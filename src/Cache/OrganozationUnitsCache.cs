@@ -72,12 +72,12 @@ namespace Welletec.Pilot.Converter.Cache
         /// <summary>
         /// A repeated old id is ignored silently, keeping the first unit.
         /// </summary>
-        public void AddOrganizationUnit(int oldId, DOrganisationUnit department)
+        public void AddOrganizationUnit(int oldId, DOrganisationUnit unit)
         {
             if (_orgUnits.ContainsKey(oldId))
                 return;
 
-            _orgUnits.Add(oldId, department);
+            _orgUnits.Add(oldId, unit);
         }
 
         public DOrganisationUnit GetOrganizationUnit(int id)

@@ -176,7 +176,7 @@ namespace Welletec.Pilot.Converter.Tools
 
         }
 
-        private string GetSid1(string domain, string name)
+        private string GetSidByNtAccount(string domain, string name)
         {
             try
             {
@@ -257,9 +257,9 @@ namespace Welletec.Pilot.Converter.Tools
             if (src.AsInteger("_TYPE") == 1)
             {
                 var parent = _cache.GetOrganizationUnit(src.AsInteger("_PARENT"));
-                var department = _cache.GetOrganizationUnit(src.AsInteger("_ID"));
-                if (parent != null && department != null)
-                    parent.Children.Add(department.Id);
+                var position = _cache.GetOrganizationUnit(src.AsInteger("_ID"));
+                if (parent != null && position != null)
+                    parent.Children.Add(position.Id);
             }
             if (src.AsInteger("_TYPE") == 2)
             {
