@@ -71,13 +71,11 @@ namespace Welletec.Pilot.Converter.Tasks
             // Uses the initiator's first position, or the default value when there is none.
             var initiatorPos = initiator.Positions.FirstOrDefault();
 
-            DObject workflow =  this.CreateNewObject(objectid, monthFolder, taskType.Id, initiator.Id)
+            return this.CreateNewObject(objectid, monthFolder, taskType.Id, initiator.Id)
                 .SetTitle(taskTitle)
                 .SetDescription(description)
                 .SetInitiator(initiatorPos)
                 .GetCreatedObject();
-
-            return workflow;
       }
 
         private DObject NewStage(DObject parentWorkflow, long order, DPerson initiator)

@@ -35,7 +35,6 @@ namespace Welletec.Pilot.Converter.Tools
         /// </summary>
         public void ExportDs(IPluginDataSet ds, ExportRowDelegate exportRow, string message, params object[] param)
         {
-            var actualMessage = message;
             var progress = 0;
             if (ds.RecordCount > 0)
             {
@@ -47,9 +46,9 @@ namespace Welletec.Pilot.Converter.Tools
 
                     ExporterHelper.DoEvents();
                     exportRow(ds, param);
-                    if (!string.IsNullOrEmpty(actualMessage))
+                    if (!string.IsNullOrEmpty(message))
                     {
-                        _updateListener.ProgressUpdated(ds.RecordCount, progress, actualMessage);
+                        _updateListener.ProgressUpdated(ds.RecordCount, progress, message);
                     }
                     progress++;
                     ds.Next();
